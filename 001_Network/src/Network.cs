@@ -27,7 +27,7 @@ namespace Network
         private event SystemErrorHandler eError;
 
         ////////////////////////// Property ////////////////////////////////
-        public bool Connected { get { return clientSocket == null ? false : clientSocket.Connected; } }
+        public bool Connected { get { return clientSocket == null ? false : bConnect && clientSocket.Connected; } }
         public bool Nagle { get { return clientSocket.NoDelay; } set { clientSocket.NoDelay = value; } }
 
         ////////////////////////// Member Value /////////////////////////////
@@ -147,6 +147,7 @@ namespace Network
         {
             clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             clientSocket.NoDelay = true;
+            _descrypt.init();
 
             BackgroundWorker bwTemp = new BackgroundWorker();
             bwTemp.DoWork += new DoWorkEventHandler(bwConnectorDoWork);

@@ -77,8 +77,14 @@ namespace TDBLoader
 
             for (dwTemp = 0; dwTemp < dwColumCount; dwTemp++)
             {
-                // The column name is skipped; only its type is kept.
-                br.ReadChars(TDBDefine.cnCulumnNameTextCount);
+                // The name is cut at the first NUL char like the text fields. A file loaded into a
+                // table that already has this column adds no name again.
+                StringClass strName = new StringClass();
+                strName.m_string = new string(br.ReadChars(TDBDefine.cnCulumnNameTextCount)).Split('\0')[0];
+                if (pkTdbTable.GetColumnCount() <= dwTemp)
+                {
+                    pkTdbTable.SetColumnName(strName);
+                }
                 eGetType = (TDB_TYPE)br.ReadUInt32();
                 setDataType.Add(eGetType);
             }

@@ -25,6 +25,7 @@ namespace TDBLoader
     public enum TDB_SYSTEM_FALG
     {
         TDB_OK = 0,
+        NONE = TDB_OK,
         CANNOT_FIND_TDB_TYPE,                           // 찾으려는 TDB_TYPE를 찾을 수 없음
         TDB_FILE_NAME_NULL,                             // TDB_FILE_NAME이 없음
         CANNOT_FIND_TDB_FILE_NAME_BY_TYPE,              // TDB_TYPE을 이용하여 파일이름 검색 실패

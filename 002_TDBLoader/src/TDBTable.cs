@@ -55,6 +55,11 @@ namespace TDBLoader
             m_listRecordUnique.Add(dwRecordUnique);
         }
 
+        public void SetColumnName(StringClass strColumnName)
+        {
+            m_listColumName.Add(strColumnName);
+        }
+
 
         /// <summary>
         /// A second record with the same id is rejected, and the first one is kept.
