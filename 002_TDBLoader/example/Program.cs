@@ -17,8 +17,9 @@ namespace TDBExample
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 string fileName = args[i + 1];
-                manager.AddFileNameByType(TdbType, ref fileName, uint.Parse(args[i]));
-                indices.Add(uint.Parse(args[i]));
+                uint index = uint.Parse(args[i]);
+                manager.AddFileNameByType(TdbType, ref fileName, index);
+                indices.Add(index);
             }
 
             byte result = manager.LoadTdbFile(TdbType);
