@@ -8,6 +8,17 @@ using Xunit;
 
 public class NetworkTests
 {
+    class CountingDescrypt : CNotuse_Descrypt, IDescrypt
+    {
+        public int Calls;
+
+        public new bool decrypt(byte[] encrypted_data, int encrypted_start_pos, int encrypted_size, byte[] data, int data_start_pos, out int data_size)
+        {
+            Calls++;
+            return base.decrypt(encrypted_data, encrypted_start_pos, encrypted_size, data, data_start_pos, out data_size);
+        }
+    }
+
     readonly ManualResetEvent connected = new ManualResetEvent(false);
     readonly ManualResetEvent failed = new ManualResetEvent(false);
     readonly ManualResetEvent disconnected = new ManualResetEvent(false);
@@ -147,6 +158,11 @@ public class NetworkTests
         int offset, size;
         Assert.True(queue.FrontData(ref buffer, out offset, out size));
         Assert.Equal(count * 12, size);
+        // a part sent past the critical offset leaves the rest up to the end offset
+        queue.Dequeue(size - 4);
+        Assert.True(queue.FrontData(ref buffer, out offset, out size));
+        Assert.Equal(count * 12 - 4, offset);
+        Assert.Equal(4, size);
         queue.Dequeue(size);
         Assert.False(queue.FrontData(ref buffer, out offset, out size));
 
@@ -169,7 +185,8 @@ public class NetworkTests
     public void BytesAreCutIntoPacketsByTheHeaderSize()
     {
         TcpListener listener = Listen();
-        ClientNet client = Connect(Port(listener));
+        CountingDescrypt descrypt = new CountingDescrypt();
+        ClientNet client = Connect(Port(listener), descrypt);
         using (Socket peer = listener.AcceptSocket())
         {
             byte[] bytes = new byte[12 + 20 + 5];
@@ -191,6 +208,24 @@ public class NetworkTests
                 Assert.Equal(id + 9u, recv.Seq);
                 Assert.Equal(new[] { 12, 20, 30 }[id - 1], recv.Length);
             }
+            // each header is decrypted once, also when its body comes in a later read
+            Assert.Equal(3, descrypt.Calls);
+        }
+    }
+
+    [Fact]
+    public void AFullReceiveQueueIsAnErrorAndDisconnects()
+    {
+        TcpListener listener = Listen();
+        ClientNet client = Connect(Port(listener));
+        using (Socket peer = listener.AcceptSocket())
+        {
+            // nothing is taken out: the fourth packet finds the queue full
+            for (int i = 0; i < 4; i++)
+                peer.Send(Packet((ushort)i, Constants.MaxpacketSize, 0));
+
+            Assert.True(HasError("Recv Buffer Overflow"));
+            Assert.True(disconnected.WaitOne(5000));
         }
     }
 
@@ -235,6 +270,15 @@ public class NetworkTests
     [Fact]
     public void EncryptedHeadersDecryptAgainOnEachConnection()
     {
+        // a header at the end of the buffer decrypts
+        byte[] header = Packet(7, 12, 0x01020304);
+        BitConverter.GetBytes(new CDescrypt().get_hash_value(header, 8, 4)).CopyTo(header, 4);
+        for (int i = 0; i < 4; i++)
+            header[8 + i] ^= header[i];
+        int decrypted;
+        Assert.True(new CDescrypt().decrypt(header, 0, 12, header, 0, out decrypted));
+        Assert.Equal(BitConverter.ToUInt32(Packet(7, 12, 0), 8), BitConverter.ToUInt32(header, 8));
+
         int port = EchoServerPort(true);
         ClientNet client = Connect(port, new CDescrypt());
         Assert.True(connected.WaitOne(5000));

@@ -56,7 +56,7 @@ namespace Network
             {
                 crc = *(int*)ptr;
             }
-            if ( crc == get_hash_value( encrypted_data, encrypted_start_pos + ENCRYPT_INFO_SIZE, encrypted_size ) )
+            if ( crc == get_hash_value( encrypted_data, encrypted_start_pos + ENCRYPT_INFO_SIZE, encrypted_size - ENCRYPT_INFO_SIZE ) )
             {
                 data_size = encrypted_size;
                 return true;

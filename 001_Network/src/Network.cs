@@ -290,6 +290,8 @@ namespace Network
                         if (false == _send_queue.FrontData(ref buffer, out offset, out size))
                         {
                             _send_event.Reset();
+                            if (0 < _send_queue._Size)
+                                _send_event.Set();
                             continue;
                         }
 
@@ -310,6 +312,7 @@ namespace Network
 
         private unsafe void OnReceive(object sender, DoWorkEventArgs e)
         {
+            bool HeaderOK = true;
             while (clientSocket.Connected)
             {
                 try
@@ -321,7 +324,6 @@ namespace Network
                         break;
                     }
 
-                    bool HeaderOK = true;
                     while (_buffer.get_used_size() >= Constants.PacketheaderSize)
                     {
                         byte[] low_buffer = _buffer.get_buffer();
@@ -339,7 +341,8 @@ namespace Network
                             if (HeaderOK == false)
                                 break;
 
-                            _queue.Enqueue(low_buffer, _buffer.get_read_pos(), header->_Header.size);
+                            if (false == _queue.Enqueue(low_buffer, _buffer.get_read_pos(), header->_Header.size))
+                                throw new Exception("Recv Buffer Overflow");
                             _buffer.set_read_pos(header->_Header.size);
                         }
                     }

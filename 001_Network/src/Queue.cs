@@ -67,6 +67,7 @@ namespace Network
                 if (_writeoffset >= _criticaloffset)
                 {
                     _writeoffset = 0;
+                    _writeround++;
                 }
             }
 
@@ -86,6 +87,7 @@ namespace Network
                 if ((_readoffset + packetrecv.Length) >= _criticaloffset)
                 {
                     _readoffset = 0;
+                    _readround++;
                 }
                 else
                     _readoffset += packetrecv.Length;               

@@ -119,7 +119,7 @@ namespace Network
                     throw new Exception("Send Buffer Underflow");
                 }
 
-                if ((_readoffset + size) >= _criticaloffset)
+                if (_writeoffset_inverted && (_readoffset + size) >= _endoffset)
                 {
                     _endoffset = _criticaloffset;
                     _readoffset = 0;
@@ -139,7 +139,7 @@ namespace Network
             if (!_writeoffset_inverted)
                 return true;
 
-            return _writeoffset + size <= _readoffset;
+            return _writeoffset + size <= _readoffset && _writeoffset + size < _criticaloffset;
         }
 
         // underflow check
