@@ -214,8 +214,8 @@ namespace TDBLoader
                     break;
                 default:
                     {
-                        // An unknown column type returns 10 and stops the whole load.
-                        return 10;
+                        // An unknown column type stops the whole load.
+                        return (byte)TDB_SYSTEM_FALG.TDB_DATA_TYPE_ERROR;
                     }
             }
 
@@ -225,6 +225,6 @@ namespace TDBLoader
         /// <summary>
         /// This is an instance field reused by every text read of this loader.
         /// </summary>
-        char[] tempString = new char[256];
+        char[] tempString = new char[TDBDefine.cnLargeTextCount];
     }
 }
