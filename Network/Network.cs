@@ -121,14 +121,11 @@ namespace Network
 
         public unsafe int SetKeepAliveValues(Socket clientSocket, bool On_Off, uint KeepAliveTime, uint KeepAliveInterval)
         {
-            int bytes = -1;
-
-            TCPKeepAlive alive;
-            alive = new TCPKeepAlive();
+            TCPKeepAlive alive = new TCPKeepAlive();
             
             alive.On_Off = Convert.ToUInt32(On_Off);  // on
-            alive.KeepAliveTime = (uint)KeepAliveTime;
-            alive.KeepAliveInterval = (uint)KeepAliveInterval;
+            alive.KeepAliveTime = KeepAliveTime;
+            alive.KeepAliveInterval = KeepAliveInterval;
 
             // byte 초기화..
             byte[] _alive = new byte[sizeof(TCPKeepAlive)];
@@ -138,9 +135,7 @@ namespace Network
                 _alive[i] = alive.Bytes[i];
             }
 
-            bytes = clientSocket.IOControl(IOControlCode.KeepAliveValues, _alive, null);
-
-            return bytes;
+            return clientSocket.IOControl(IOControlCode.KeepAliveValues, _alive, null);
         }
 
         public IntPtr Connect()

@@ -159,7 +159,7 @@ namespace TDBLoader
         /// </summary>
         public void AddIndexData(uint dwIndex, TDB_TYPE eType)
         {
-            VarLong pkValue = new VarLong((Int64)dwIndex);
+            VarLong pkValue = new VarLong(dwIndex);
             m_listIndexDatas.Add(pkValue);
             m_listDataTypes.Add(eType);
         }
