@@ -64,18 +64,18 @@ namespace TDBLoader
         /// record's fields in column order. It stops at the first nonzero result, and records
         /// already stored in the table stay there.
         /// </summary>
-        public byte SettingRecordData(TdbTable pkTdbTable, BinaryReader br, uint dwTDBType, uint dwFileIndex, uint dwRecordCount, uint dwColumCount, uint dwRecordSize)
+        public byte SettingRecordData(TdbTable pkTdbTable, BinaryReader br, uint dwTDBType, uint dwFileIndex, uint dwRecordCount, uint dwColumnCount, uint dwRecordSize)
         {
             List<TDB_TYPE> setDataType = new List<TDB_TYPE>();
-            List<uint> setUniqe = new List<uint>();
+            List<uint> setUnique = new List<uint>();
 
-            setDataType.Capacity = (int)dwColumCount;
-            setUniqe.Capacity = (int)dwRecordCount;
+            setDataType.Capacity = (int)dwColumnCount;
+            setUnique.Capacity = (int)dwRecordCount;
 
             uint dwTemp;
             TDB_TYPE eGetType;
 
-            for (dwTemp = 0; dwTemp < dwColumCount; dwTemp++)
+            for (dwTemp = 0; dwTemp < dwColumnCount; dwTemp++)
             {
                 // The name is cut at the first NUL char like the text fields. A file loaded into a
                 // table that already has this column adds no name again.
@@ -97,16 +97,16 @@ namespace TDBLoader
                 // The table's position-to-id list is filled here, ahead of the record bodies, so
                 // positions follow file order.
                 pkTdbTable.SetRecordUniqueByIndex(dwUnique);
-                setUniqe.Add(dwUnique);
+                setUnique.Add(dwUnique);
             }
 
             byte dwResult = 0;
 
             for (uint i = 0; i < dwRecordCount; i++)
             {
-                TDBRecordData pkRecordData = new TDBRecordData(setUniqe[(int)i], dwTDBType, dwFileIndex);
+                TDBRecordData pkRecordData = new TDBRecordData(setUnique[(int)i], dwTDBType, dwFileIndex);
 
-                for (int j = 0; j < dwColumCount; j++)
+                for (int j = 0; j < dwColumnCount; j++)
                 {
                     TDB_TYPE eType = setDataType[j];
                     dwResult = SettingRecordData(pkRecordData, br, eType);
@@ -118,7 +118,7 @@ namespace TDBLoader
                 }
 
                 // A repeated unique id ends the load with the table's duplicate code.
-                dwResult = pkTdbTable.SetRecordData(pkRecordData, setUniqe[(int)i]);
+                dwResult = pkTdbTable.SetRecordData(pkRecordData, setUnique[(int)i]);
                 if (dwResult != 0)
                 {
                     return dwResult;

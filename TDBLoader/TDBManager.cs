@@ -76,25 +76,25 @@ namespace TDBLoader
                 return (byte)TDB_SYSTEM_FALG.CANNOT_FIND_TDB_FILE_NAME_BY_TYPE;
             }
 
-            int start = pkFileTables.Count;
+            int count = pkFileTables.Count;
             
             byte result = 0;
             // With no registered files the loop finds nothing and 0 is returned.
             uint table_index = 1;
             
-            if (start != 0)
+            if (count != 0)
             {
                 table_index = pkFileTables[0].dwTableIndex;
             }
 
             while (true)
             {
-                bool bUpdata = false;
+                bool bUpdate = false;
                 // A new table is made for each index, so all files with that index land in one
                 // table.
                 TdbTable pkTable = new TdbTable();
 
-                for (int i = 0; i < start; i++)
+                for (int i = 0; i < count; i++)
                 {
                     if (pkFileTables[i].dwTableIndex != table_index)
                     {
@@ -109,10 +109,10 @@ namespace TDBLoader
                         // table manager stay there.
                         return result;
                     }
-                    bUpdata = true;
+                    bUpdate = true;
                 }
 
-                if (bUpdata == false)
+                if (bUpdate == false)
                 {
                     break;
                 }

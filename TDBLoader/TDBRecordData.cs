@@ -216,9 +216,9 @@ namespace TDBLoader
                 return null;
             }
 
-            VarLong setValue = m_listIndexDatas[(int)dwColumnIndex];
-            uint dwGetValue = (uint)setValue.Get();
-            return m_listStringDatas[(int)dwGetValue];
+            VarLong index = m_listIndexDatas[(int)dwColumnIndex];
+            uint GetIndex = (uint)index.Get();
+            return m_listStringDatas[(int)GetIndex];
         }
 
         uint m_dwUnique;

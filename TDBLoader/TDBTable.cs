@@ -28,7 +28,7 @@ namespace TDBLoader
 
         public uint GetColumnCount()
         {
-            return (uint)m_listColumName.Count;
+            return (uint)m_listColumnName.Count;
         }
 
         public uint GetRecordCount()
@@ -57,7 +57,7 @@ namespace TDBLoader
 
         public void SetColumnName(StringClass strColumnName)
         {
-            m_listColumName.Add(strColumnName);
+            m_listColumnName.Add(strColumnName);
         }
 
 
@@ -127,8 +127,8 @@ namespace TDBLoader
             byte eResult = CheckSizeOverRecordUnique(dwRecordIndex);
             if (eResult != (byte)TDB_SYSTEM_FALG.NONE)
                 return eResult;
-            uint recordUnqiue = m_listRecordUnique[(int)dwRecordIndex];
-            return GetColumnValueByUnique(ref outRecordData, recordUnqiue, dwColumnIndex);
+            uint recordUnique = m_listRecordUnique[(int)dwRecordIndex];
+            return GetColumnValueByUnique(ref outRecordData, recordUnique, dwColumnIndex);
         }
 
         public byte GetColumnValueByIndex(ref uint outValue, uint dwRecordIndex, uint dwColumnIndex)
@@ -136,8 +136,8 @@ namespace TDBLoader
             byte eResult = CheckSizeOverRecordUnique(dwRecordIndex);
             if (eResult != (byte)TDB_SYSTEM_FALG.NONE)
                 return eResult;
-            uint recordUnqiue = m_listRecordUnique[(int)dwRecordIndex];
-            return GetColumnValueByUnique(ref outValue, recordUnqiue, dwColumnIndex);
+            uint recordUnique = m_listRecordUnique[(int)dwRecordIndex];
+            return GetColumnValueByUnique(ref outValue, recordUnique, dwColumnIndex);
         }
 
         public byte GetColumnValueByIndex(ref float outValue, uint dwRecordIndex, uint dwColumnIndex)
@@ -145,8 +145,8 @@ namespace TDBLoader
             byte eResult = CheckSizeOverRecordUnique(dwRecordIndex);
             if (eResult != (byte)TDB_SYSTEM_FALG.NONE)
                 return eResult;
-            uint recordUnqiue = m_listRecordUnique[(int)dwRecordIndex];
-            return GetColumnValueByUnique(ref outValue, recordUnqiue, dwColumnIndex);
+            uint recordUnique = m_listRecordUnique[(int)dwRecordIndex];
+            return GetColumnValueByUnique(ref outValue, recordUnique, dwColumnIndex);
         }
 
         public byte GetColumnValueByIndex(ref StringClass outValue, uint dwRecordIndex, uint dwColumnIndex)
@@ -154,8 +154,8 @@ namespace TDBLoader
             byte eResult = CheckSizeOverRecordUnique(dwRecordIndex);
             if (eResult != (byte)TDB_SYSTEM_FALG.NONE)
                 return eResult;
-            uint recordUnqiue = m_listRecordUnique[(int)dwRecordIndex];
-            return GetColumnValueByUnique(ref outValue, recordUnqiue, dwColumnIndex);
+            uint recordUnique = m_listRecordUnique[(int)dwRecordIndex];
+            return GetColumnValueByUnique(ref outValue, recordUnique, dwColumnIndex);
         }
 
         /// <summary>
@@ -228,11 +228,11 @@ namespace TDBLoader
         /// </summary>
         public byte GetColumnNameByIndex(ref StringClass outValue, uint dwColumnIndex)
         {
-            if (m_listColumName.Count <= dwColumnIndex)
+            if (m_listColumnName.Count <= dwColumnIndex)
             {
                 return (byte)TDB_SYSTEM_FALG.FIELD_INDEX_OVER;
             }
-            outValue.m_string = m_listColumName[(int)dwColumnIndex].m_string;
+            outValue.m_string = m_listColumnName[(int)dwColumnIndex].m_string;
             return (byte)TDB_SYSTEM_FALG.NONE;
         }
 
@@ -258,15 +258,15 @@ namespace TDBLoader
         /// Returns null with byResult set when the position is out of range or its id has no
         /// record.
         /// </summary>
-        public TDBRecordData GetRecordDataByIndex(ref byte byResult, uint dwRecordIdnex)
+        public TDBRecordData GetRecordDataByIndex(ref byte byResult, uint dwRecordIndex)
         {
-            byResult = CheckSizeOverRecordUnique(dwRecordIdnex);
+            byResult = CheckSizeOverRecordUnique(dwRecordIndex);
             if (byResult != (byte)TDB_SYSTEM_FALG.NONE)
             {
                 return null;
             }
 
-            uint dwUID = m_listRecordUnique[(int)dwRecordIdnex];
+            uint dwUID = m_listRecordUnique[(int)dwRecordIndex];
             return GetRecordDataByUID(ref byResult, dwUID);
         }
 
@@ -322,6 +322,6 @@ namespace TDBLoader
         List<uint> m_listRecordUnique = new List<uint>(); // 현재 넣어진 Record Unique
         Dictionary<uint, TDBRecordData> m_mapTdbRecord = new Dictionary<uint, TDBRecordData>();
 
-        List<StringClass> m_listColumName = new List<StringClass>();
+        List<StringClass> m_listColumnName = new List<StringClass>();
     }
 }

@@ -32,13 +32,13 @@ namespace TDBLoader
 			if(dwCapacity != 0)
 				m_Member = new T[dwCapacity];
 		}
-		public bool pushback(T memeber)
+		public bool pushback(T member)
 		{
 			// Returns false instead of growing, so callers must size the vector up front.
 			if(m_iCapacity <= m_iPos)
 				return false;
 			
-			m_Member[m_iPos] = memeber;
+			m_Member[m_iPos] = member;
 			m_iPos++;
 			
 			return true;
